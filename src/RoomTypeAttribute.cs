@@ -1,0 +1,7 @@
+using UnityEngine;
+/// <summary>
+/// Add this attribute over an int value to summon a dropdown that contains all the possible room types
+/// </summary>
+public class RoomTypeAttribute : PropertyAttribute
+{
+}
