@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Magic.Generator;
+using Magic.SceneManagement;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -66,14 +67,22 @@ public class RoomNode
     }
 
     /// <summary>
-    /// Currently empty, so Refresh leaves both fields unchanged.
+    /// Looks the room descriptor up in the level database by the level descriptor's scene guid.
     /// </summary>
     public void UpdateRoomDescriptorWithLevelDescriptor(LevelDescriptor ld)
     {
+        if (ld != null)
+        {
+            roomDesc = LevelDatabase.GetDescriptor<RoomDescriptor>(ld.SceneGuid);
+        }
 	}
 
     public void UpdateLevelDescriptorWithRoomDescriptor(RoomDescriptor rd)
     {
+        if (rd != null)
+        {
+            levelDesc = LevelDatabase.GetDescriptor<LevelDescriptor>(rd.SceneGuid);
+        }
 	}
 }
 

@@ -55,9 +55,7 @@ namespace Magic.Generator
                 }
                 else
                 {
-                    // Next(n - 1) never picks the last candidate; with a single candidate n - 1 is
-                    // 0 and index 0 is still returned.
-                    indexToSubstitute = random.Next(possibleNodesToSubstitute.Count - 1);
+                    indexToSubstitute = random.Next(possibleNodesToSubstitute.Count);
                 }
                 
                 

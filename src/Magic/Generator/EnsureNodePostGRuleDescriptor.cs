@@ -26,9 +26,7 @@ namespace Magic.Generator
                             return false;      
                         }
                         
-                        // Next(count - 1) never picks the last candidate; with one candidate it
-                        // returns index 0.
-                        possibleNodesToSubstitute[random.Next(possibleNodesToSubstitute.Count-1)].descriptor = nodeToHave;
+                        possibleNodesToSubstitute[random.Next(possibleNodesToSubstitute.Count)].descriptor = nodeToHave;
                         return true;
                     }
                     

@@ -64,6 +64,22 @@ namespace Magic.Generator
         
         
         /// <summary>
+        /// Grows a graph from linkedDescriptor, retrying up to maxGraphGenerationTries, and hands it
+        /// back in a GeneratedGraph with the iterations done and the seed used.
+        /// </summary>
+        public GeneratedGraph GenerateGraph()
+        {
+            currentGenerationTryCpt = 0;
+            Graph graph = new Graph { graphDescriptor = linkedDescriptor };
+            GeneratorUtility.StartCoroutine(Generate(graph), this);
+
+            newCreatedScriptable = CreateInstance<GeneratedGraph>();
+            newCreatedScriptable.graph = graph;
+            newCreatedScriptable.additionnalData = new GeneratedGraph.AdditionnalData { totalIteration = IterationsDone, seed = seed };
+            return newCreatedScriptable;
+        }
+
+        /// <summary>
         /// Générer un graphe à partir d'une distribution de noeud pondérée par leur probabilité
         /// </summary>
         public static IEnumerator Generate(Graph graph, bool wait = false)
@@ -80,6 +96,7 @@ namespace Magic.Generator
 
                 descriptor = graph.graphDescriptor.initialNode
             };
+            SingletonScriptableObject<GraphGenerator>.Instance.currentGraph = graph;
             // Seed is refreshed before the generator's Random is created, so every run uses a
             // fresh seed, while a fixed seed replays the same graph.
             if (SingletonScriptableObject<GraphGenerator>.Instance.autoSeedRefresh)
@@ -169,8 +186,8 @@ namespace Magic.Generator
             }
 
             // On failure a new coroutine is started with a new seed until maxGraphGenerationTries
-            // is reached; it regenerates currentGraph rather than the graph passed in, and
-            // currentGenerationTryCpt is never reset here.
+            // is reached; it regenerates currentGraph, the graph passed in, and
+            // currentGenerationTryCpt is reset only by GenerateGraph.
             if (SingletonScriptableObject<GraphGenerator>.Instance.fail != FailType.None)
             {
                 SingletonScriptableObject<GraphGenerator>.Instance.currentGenerationTryCpt++;

@@ -1,17 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Magic.Exceptions;
 using Magic.Generator.Art;
 using Magic.Helpers;
 using Magic.Logger;
-using Magic.LowMono;
 using Magic.Packages.MagicLoading.Runtime;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.Packages.Serialization;
 using Magic.SceneManagement;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
-using Sirenix.Utilities;
 
 namespace Magic.Generator
 {

@@ -469,10 +469,10 @@ namespace Magic.Generator
                 int doorIndex = currentRandom.Next(availableDoors.Count);
                 DoorData randomDoor = availableDoors[doorIndex];
 
-                // Only checks that some door on the other side shares this door's row or column,
-                // not that it is the one at the same index.
-                if (availableOtherRoomDoors.Find(d => 
-                        (yOffset == 0) ? d.localPosition.y == randomDoor.localPosition.y : d.localPosition.x == randomDoor.localPosition.x) == null)
+                // The other side's door on this door's row or column is the one it connects to.
+                DoorData otherRoomDoor = availableOtherRoomDoors.Find(d => 
+                        (yOffset == 0) ? d.localPosition.y == randomDoor.localPosition.y : d.localPosition.x == randomDoor.localPosition.x);
+                if (otherRoomDoor == null)
                 {
                     throw new Exception("the room " + roomDescArray[x, y].name +  " has an incompatible door on the " +
                                         (yOffset == 0? "left" : "down") + " side with the room" +
@@ -497,9 +497,9 @@ namespace Magic.Generator
                 {
                     connectingDoor = new DoorData()
                     {
-                        orientation = availableOtherRoomDoors[doorIndex].orientation, 
-                        localPosition = availableOtherRoomDoors[doorIndex].localPosition, 
-                        size = availableOtherRoomDoors[doorIndex].size
+                        orientation = otherRoomDoor.orientation, 
+                        localPosition = otherRoomDoor.localPosition, 
+                        size = otherRoomDoor.size
                     },
                     myIndex = roomNodeArray[x + xOffset, y + yOffset].connections.Count,
                     myNodeGraphIndex = x + xOffset + roomNodeArray.GetLength(0) * (y + yOffset),
@@ -512,7 +512,7 @@ namespace Magic.Generator
                 
                 //remove doors after use
                 availableDoors.RemoveAt(doorIndex);
-                availableOtherRoomDoors.RemoveAt(doorIndex);
+                availableOtherRoomDoors.Remove(otherRoomDoor);
             }
         }
 
@@ -647,7 +647,7 @@ namespace Magic.Generator
                 alreadyDoneRoomsInRunSave.Clear();
             }
             
-            GeneratorUtility.StartCoroutine(GenerateLevel(offset:offset), Instance);
+            GeneratorUtility.StartCoroutine(GenerateLevel(firstTry: true, offset: offset), Instance);
         }
         
         private IEnumerator GenerateLevel(bool firstTry = true, bool isTest = false, Vector3 offset = new Vector3())
@@ -1136,6 +1136,9 @@ namespace Magic.Generator
                                                         nodeRoom = corridorFix;
                                                         pick = true;
                                                         isCorridorFix = true;
+                                                        // The corridor already fits on its door facing the current room.
+                                                        potentialOtherRoomDoor = corridorFix.roomDesc.GetDoorDataWithOrientation(requestedDoorOrientation, DoorData.DoorInOut.None);
+                                                        goodTry = true;
                                                     }
                                                     else
                                                     {
@@ -1204,9 +1207,6 @@ namespace Magic.Generator
                                                 if (!goodTry)
                                                 {
                                                     randomTryCpt += 1;
-                                                    // For a corridor fix this still adds the corridor's
-                                                    // room to the local exclusions, which only matters
-                                                    // if the corridor did not fit.
                                                     excludedRoomSceneGuid.Add((nodeRoom as NodeRoomDescAndInstance).roomDesc.SceneGuid);
                                                 }
                                                 else
@@ -1343,6 +1343,11 @@ namespace Magic.Generator
                     }
                     
                     RandomizeSpawners(layout);
+                    if (statRun)
+                    {
+                        successes++;
+                        genStats.CalculateStats(layout, addedLevelNodeDatas);
+                    }
 
                     if (Application.isPlaying)
                     {
@@ -1373,6 +1378,10 @@ namespace Magic.Generator
                 if (wentWrong != LevelGenFailType.None || isTest || statRun)
                 {
                     currentGenerationTryCpt++;
+                    if (statRun)
+                    {
+                        genStats.tries++;
+                    }
                     if (currentGenerationTryCpt < GetSettings.maxTries || (statRun && successes < statMaxSuccesses))
                     {
                         if ((currentGenerationTryCpt % GetSettings.yieldEvery) == 0)
@@ -1757,6 +1766,7 @@ namespace Magic.Generator
                 // ChooseCorridor.
                 corridorNri.roomDesc = level.corridorFix.ChooseCorridor(currentRandom, goingToWhereIWasComingFrom, (Door.Orientation)availableOrientation,
                     corridorFixStreak > 0 ? lastCorridorUsed : null);
+                lastCorridorUsed = corridorNri.roomDesc;
                 
                 corridorNri.Init();
 
@@ -2266,8 +2276,8 @@ namespace Magic.Generator
         {
             try
             {
-                // The error text is built up but never logged; only exceptions thrown while
-                // checking are reported.
+                // The error text is built up over every check and logged once at the end;
+                // exceptions thrown while checking are reported on their own.
                 string errorString = "";
                 bool error = false;
 
@@ -2369,6 +2379,11 @@ namespace Magic.Generator
                             }
                         }
                     }
+                }
+
+                if (error)
+                {
+                    MagicDebug.DebugLogError(errorString);
                 }
             }
             catch (Exception e)
@@ -2498,6 +2513,27 @@ namespace Magic.Generator
 
         private bool statRun = false;
         private int successes = 0;
+        private GenStats genStats = new GenStats();
+
+        /// <summary>
+        /// Generates the level over and over, at least maxTries times and until statMaxSuccesses
+        /// layouts are made, then writes the stats of those runs to a CSV file.
+        /// </summary>
+        public void GenerateStats()
+        {
+            onGenerationFinished = null;
+            genStats.ClearStats(level);
+            successes = 0;
+            statRun = true;
+            GeneratorUtility.StartCoroutine(RunStats(), Instance);
+        }
+
+        private IEnumerator RunStats()
+        {
+            yield return GenerateLevel(firstTry: true);
+            genStats.Display();
+            statRun = false;
+        }
 
         #endregion
 

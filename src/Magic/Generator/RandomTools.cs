@@ -16,10 +16,8 @@ namespace Magic.Generator
             if (rand == null)
                 rand = new System.Random();
 
-            // Requests at or above Count are cut to Count - 1, so at most Count - 1 items come
-            // back; an empty list gives none.
             if (num_values >= values.Count)
-                num_values = values.Count - 1;
+                num_values = values.Count;
                               
             var indices = Enumerable.Range(0, values.Count)
                                     .ToArray();

@@ -1,7 +1,6 @@
 namespace Magic.Generator
 {
     using System.Collections.Generic;
-    using Magic.Inventory;
     using UnityEngine;
     using Logger = Magic.Logger.Logger;
 

@@ -223,8 +223,7 @@ namespace Magic.Generator
             RemoveNullDesc();
             float totalChancesToBeChosen = 0f;
 
-            // The sum also demands enough exit doors for node.nextNodes, but the loop below does
-            // not, so a room passing only the loop's filters may be returned.
+            // The sum and the loop below count the same rooms, those that can take the node.
             int cat = node.roomCategory;
             totalChancesToBeChosen = GetRoomsChancesSum(orientation, node, excludeRooms, cat);
 
@@ -238,9 +237,7 @@ namespace Magic.Generator
 
             for (int i = 0; i < allRooms.Count; i++)
             {
-                if (excludeRooms.Contains(allRooms[i].RoomDescriptor.SceneGuid)) continue; 
-                if (allRooms[i].category != cat) continue;
-                if (!allRooms[i].RoomDescriptor.ContainsDoorWithOrientation(orientation, DoorData.DoorInOut.Out)) continue;
+                if (!CanRoomTakeNode(i, orientation, node, excludeRooms, cat)) continue;
                     
                 currentChance += allRooms[i].weight;
                 
@@ -277,8 +274,8 @@ namespace Magic.Generator
                 // Must match GetCorridorChancesSum exactly, or the drawn target falls outside the
                 // summed weights and null is returned.
                 bool isCorridor = exitOrientation switch {
-                    Door.Orientation.Up or Door.Orientation.Down => allRooms[i].RoomDescriptor.roomSize.x < allRooms[i].RoomDescriptor.roomSize.y,
-                    Door.Orientation.Left or Door.Orientation.Right => allRooms[i].RoomDescriptor.roomSize.x > allRooms[i].RoomDescriptor.roomSize.y,
+                    Door.Orientation.up or Door.Orientation.down => allRooms[i].RoomDescriptor.roomSize.x < allRooms[i].RoomDescriptor.roomSize.y,
+                    Door.Orientation.left or Door.Orientation.right => allRooms[i].RoomDescriptor.roomSize.x > allRooms[i].RoomDescriptor.roomSize.y,
                     _ => throw new ArgumentOutOfRangeException(nameof(exitOrientation), exitOrientation, null)
                 };
                 
@@ -337,8 +334,8 @@ namespace Magic.Generator
             for (int i = 0; i < allRooms.Count; i++)
             {
                 bool isCorridor = exitOrientation switch {
-                    Door.Orientation.Up or Door.Orientation.Down => allRooms[i].RoomDescriptor.roomSize.x < allRooms[i].RoomDescriptor.roomSize.y,
-                    Door.Orientation.Left or Door.Orientation.Right => allRooms[i].RoomDescriptor.roomSize.x > allRooms[i].RoomDescriptor.roomSize.y,
+                    Door.Orientation.up or Door.Orientation.down => allRooms[i].RoomDescriptor.roomSize.x < allRooms[i].RoomDescriptor.roomSize.y,
+                    Door.Orientation.left or Door.Orientation.right => allRooms[i].RoomDescriptor.roomSize.x > allRooms[i].RoomDescriptor.roomSize.y,
                     _ => throw new ArgumentOutOfRangeException(nameof(exitOrientation), exitOrientation, null)
                 };
                 
@@ -362,27 +359,38 @@ namespace Magic.Generator
             float totalChancesToBeChosen = 0f;
             for (int i = 0; i < allRooms.Count; i++)
             {
-                if (allRooms[i] == null || allRooms[i].RoomDescriptor == null) continue;
-                if (excludeRooms != null && excludeRooms.Contains(allRooms[i].RoomDescriptor.SceneGuid)) continue;
-                if (allRooms[i].RoomDescriptor.ContainsDoorWithOrientation(orientation, DoorData.DoorInOut.Out))
+                if (CanRoomTakeNode(i, orientation, node, excludeRooms, chosenCategory))
                 {
-                    DoorData entry = allRooms[i].RoomDescriptor.GetDoorDataWithOrientation(orientation, DoorData.DoorInOut.Out);
-                    int exitDoorCount = 0;
-                    foreach (var d in allRooms[i].RoomDescriptor.doors)
-                    {
-                        if (d == entry) continue;
-                        if (d.doorInOut != DoorData.DoorInOut.In) exitDoorCount++;
-                    }
-
-                    // chosenCategory defaults to -1, which only rooms with category -1 match.
-                    if (exitDoorCount >= node.nextNodes.Count && allRooms[i].category == chosenCategory)
-                    {
-                        totalChancesToBeChosen += allRooms[i].weight;
-                    }
+                    totalChancesToBeChosen += allRooms[i].weight;
                 }
             }
 
             return totalChancesToBeChosen;
+        }
+
+        /// <summary>
+        /// True for a room not excluded, in the category, with an entry door of that orientation and
+        /// enough other exit doors for the node's next nodes.
+        /// </summary>
+        private bool CanRoomTakeNode(int i, Door.Orientation orientation, LevelGraph.LevelNodeData node, HashSet<string> excludeRooms, int chosenCategory)
+        {
+            if (allRooms[i] == null || allRooms[i].RoomDescriptor == null) return false;
+            if (excludeRooms != null && excludeRooms.Contains(allRooms[i].RoomDescriptor.SceneGuid)) return false;
+            if (allRooms[i].RoomDescriptor.ContainsDoorWithOrientation(orientation, DoorData.DoorInOut.Out))
+            {
+                DoorData entry = allRooms[i].RoomDescriptor.GetDoorDataWithOrientation(orientation, DoorData.DoorInOut.Out);
+                int exitDoorCount = 0;
+                foreach (var d in allRooms[i].RoomDescriptor.doors)
+                {
+                    if (d == entry) continue;
+                    if (d.doorInOut != DoorData.DoorInOut.In) exitDoorCount++;
+                }
+
+                // chosenCategory defaults to -1, which only rooms with category -1 match.
+                return exitDoorCount >= node.nextNodes.Count && allRooms[i].category == chosenCategory;
+            }
+
+            return false;
         }
     }
 }

@@ -1,6 +1,5 @@
 using Sirenix.Serialization;
 using System.Collections.Generic;
-using Magic.Extension;
 using Logger = Magic.Logger.Logger;
 
 namespace Magic.Generator

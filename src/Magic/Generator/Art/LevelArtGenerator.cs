@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.AddressableAssets;
-using UnityEngine.SceneManagement;
 using UnityEngine.VFX;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.Visual;

@@ -1,0 +1,20 @@
+// Stand-in for Unity's Gizmos: editor drawing, which draws nothing here.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+
+        public static void DrawLine(Vector3 from, Vector3 to)
+        {
+        }
+
+        public static void DrawRay(Vector3 from, Vector3 direction)
+        {
+        }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size)
+        {
+        }
+    }
+}
