@@ -132,9 +132,14 @@ namespace UnityEngine
                 DestroyImmediate(child.gameObject);
             }
 
-            foreach (Component component in components.ToArray())
+            foreach (Component component in components)
             {
-                DestroyImmediate(component);
+                Lifecycle.Call(component, "OnDestroy");
+            }
+
+            foreach (Component component in components)
+            {
+                component.destroyed = true;
             }
 
             transform.SetParent(null, true);

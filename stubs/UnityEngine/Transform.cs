@@ -11,6 +11,8 @@ namespace UnityEngine
 
         public int childCount => children.Count;
 
+        public Transform GetChild(int index) => children[index];
+
         public Vector3 localPosition { get; set; }
 
         public Vector3 position
