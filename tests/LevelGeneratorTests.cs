@@ -141,12 +141,15 @@ namespace Generator.Tests
         }
 
         [Fact]
-        public void CorridorFixMovesARoomThatDoesNotFitPastTheRoomInItsWay()
+        public void CorridorFixesMoveARoomPastTheRoomInItsWayWithoutUsingOneCorridorTwiceInARow()
         {
+            // The box overlaps the wall when placed on the start, and again after one corridor.
             RoomTypeDescriptor startType = RoomType(Node("CorStart"), Room("CorStart", 20, 12, Door(Orientation.right, 19, 6), Door(Orientation.down, 10, 0)));
-            RoomTypeDescriptor wallType = RoomType(Node("Wall"), Room("Wall", 20, 20, Door(Orientation.left, 0, 10)));
+            RoomTypeDescriptor wallType = RoomType(Node("Wall"), Room("Wall", 20, 40, Door(Orientation.left, 0, 30)));
             RoomTypeDescriptor boxType = RoomType(Node("Box"), Room("Box", 30, 12, Door(Orientation.up, 10, 11)));
-            RoomTypeDescriptor corridorType = RoomType(Node("Corridor"), Room("Corridor", 4, 12, Door(Orientation.up, 1, 11), Door(Orientation.down, 1, 0)));
+            RoomTypeDescriptor corridorType = RoomType(Node("Corridor"), Room("CorridorA", 4, 12, Door(Orientation.up, 1, 11), Door(Orientation.down, 1, 0)),
+                Room("CorridorB", 4, 12, Door(Orientation.up, 1, 11), Door(Orientation.down, 1, 0)));
+            corridorType.once = true;
             LevelGraph.LevelNodeData start = LevelNode(startType.associatedGraphNode);
             LevelGraph.LevelNodeData wall = LevelNode(wallType.associatedGraphNode);
             LevelGraph.LevelNodeData box = LevelNode(boxType.associatedGraphNode);
@@ -155,12 +158,17 @@ namespace Generator.Tests
             LevelGenerationDescriptor level = LevelOf(Graph("CorridorGraph", start, wall, box), startType, wallType, boxType, corridorType);
             level.corridorFix = corridorType;
 
-            (bool? success, LevelLayout layout) = TestHost.Generate(level);
+            for (int seed = 1; seed <= 6; seed++)
+            {
+                (bool? success, LevelLayout layout) = TestHost.Generate(level, seed);
 
-            Assert.True(success);
-            Assert.Equal(new[] { "CorStart", "Wall", "Corridor", "Box" }, RoomNames(layout));
-            Assert.Equal(2, Assert.Single(layout.rooms[3].connections).otherNodeGraphIndex);
-            TestHost.AssertConnectedWithoutOverlap(layout);
+                Assert.True(success);
+                string[] names = RoomNames(layout);
+                Assert.Equal(new[] { "CorStart", "Wall", "Box" }, names.Where(name => !name.StartsWith("Corridor")));
+                Assert.Equal(new[] { "CorridorA", "CorridorB" }, names.Skip(2).Take(2).OrderBy(name => name));
+                Assert.Equal(3, Assert.Single(layout.rooms[4].connections).otherNodeGraphIndex);
+                TestHost.AssertConnectedWithoutOverlap(layout);
+            }
         }
 
         [Fact]

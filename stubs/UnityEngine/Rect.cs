@@ -61,15 +61,7 @@ namespace UnityEngine
             set => height = value - y;
         }
 
-        public Vector2 position
-        {
-            get => new Vector2(x, y);
-            set
-            {
-                x = value.x;
-                y = value.y;
-            }
-        }
+        public Vector2 position => new Vector2(x, y);
 
         public Vector2 size => new Vector2(width, height);
 

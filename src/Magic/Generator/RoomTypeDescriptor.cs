@@ -216,7 +216,8 @@ namespace Magic.Generator
         
         /// <summary>
         /// Only rooms in the node's category that have an Out-excluded door with this orientation
-        /// can be picked; null if the total weight is zero.
+        /// and enough other exits for the node's next nodes can be picked; null if the total weight
+        /// is zero.
         /// </summary>
         public RoomDescAndChances ChooseRoom(System.Random rand, Door.Orientation orientation, LevelGraph.LevelNodeData node, HashSet<string> excludeRooms)
         {
