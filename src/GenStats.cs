@@ -45,7 +45,7 @@ public class GenStats
                 // Null entries in a room type's list are skipped, so they get no row.
                 if (roomDesc != null)
                 {
-                    usesPerRoomTypeDesc[roomType].Add(roomDesc.RoomDescriptor, 0);
+                    usesPerRoomTypeDesc[roomType][roomDesc.RoomDescriptor] = 0;
                     // A room shared by several room types is added only once to the global count.
                     if (!usesPerRoom.ContainsKey(roomDesc.RoomDescriptor))
                         usesPerRoom.Add(roomDesc.RoomDescriptor, 0);

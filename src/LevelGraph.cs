@@ -301,14 +301,12 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
         public int inputCount;
         public int outputCount;
 
-        /// <summary>
-        /// outputCount is not copied, so copies keep zero for it.
-        /// </summary>
         public override NodeData Copy()
         {
             var copy = new RandomInputNodeData()
             {
                 inputCount = inputCount,
+                outputCount = outputCount,
             };
 
             DeepCopyNodeDataTo(copy);
@@ -392,7 +390,12 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
 
         public override NodeData Copy()
         {
-            GridNodeData copy = new GridNodeData();
+            GridNodeData copy = new GridNodeData
+            {
+                outputCount = outputCount,
+                isFixedEntrance = isFixedEntrance,
+                fixedEntranceCoords = fixedEntranceCoords,
+            };
 
             // Grid cells get fresh level nodes holding only descriptor, guid and spawn rates;
             // their cell ports are not copied.

@@ -23,7 +23,7 @@ public class RoomNode
 	/// Keeps data saved under the old field name.
 	/// </summary>
 	[FormerlySerializedAs("roomType")]
-	[RoomType]
+	[RoomCategories]
 	public int roomCategory;
 	public bool isFinishRoom;
     public bool isStartRoom;

@@ -95,6 +95,21 @@ namespace Generator.Tests
         }
 
         [Fact]
+        public void DepthOnAFullNodeIsRefusedWhenTheChainCannotReachTheDetachedNeighbour()
+        {
+            NodeDescriptor hub = Node("Hub");
+            NodeDescriptor leaf = Node("Leaf", 1);
+            AddNodesPostGRuleDescriptor addChain = Rule<AddNodesPostGRuleDescriptor>();
+            addChain.onlyPathEndings = true;
+            addChain.maxNodeToHaveCount = 1;
+            addChain.rulesToApply = new List<SubstitutionRuleDescriptor> { Substitution(leaf, DepthOrBreadth.Depth, null, Node("Big"), Node("OneLink", 1), Node("End", 2)) };
+            GraphDescriptor descriptor = Descriptor(new[] { hub }, Substitution(hub, DepthOrBreadth.Breadth, Limit(1), hub, leaf));
+            descriptor.postGenerationRules.Add(addChain);
+
+            Assert.Equal(new[] { "Hub", "Leaf" }, Names(Nodes(Grow(descriptor, 1))));
+        }
+
+        [Fact]
         public void LimitedCountSubRuleStopsItsRule()
         {
             NodeDescriptor hub = Node("Hub", 10);
@@ -150,6 +165,29 @@ namespace Generator.Tests
             descriptor.postGenerationRules.Add(count);
 
             Assert.Equal(3, Nodes(Grow(descriptor, 0)).Count(node => node.descriptor == gem));
+        }
+
+        [Fact]
+        public void LeafProcessFailsOnALeafNoRuleTakesAndTheNextPostRuleStillRuns()
+        {
+            NodeDescriptor hub = Node("Hub");
+            NodeDescriptor leaf = Node("Leaf");
+            NodeDescriptor gem = Node("Gem", 1);
+            LeafProcessPostGRuleDescriptor leaves = Rule<LeafProcessPostGRuleDescriptor>();
+            leaves.nodeType = leaf;
+            leaves.rules.Add(new GraphGenerator.RuleToApply { rule = Substitution(leaf, DepthOrBreadth.Breadth, Rule<CountingSubRule>(), gem) });
+            NodeCountPostGRuleDescriptor gems = Rule<NodeCountPostGRuleDescriptor>();
+            gems.node = gem;
+            gems.minimumCount = 1;
+            gems.ruleToApplyIfNotEnough = Substitution(hub, DepthOrBreadth.Breadth, null, hub, gem);
+            GraphDescriptor descriptor = Descriptor(new[] { hub }, Substitution(hub, DepthOrBreadth.Breadth, Limit(1), hub, leaf));
+            descriptor.postGenerationRules.AddRange(new PostGenerationRuleDescriptor[] { leaves, gems });
+
+            List<GraphNode> nodes = null;
+            string errors = TestHost.CaptureErrors(() => nodes = Nodes(Grow(descriptor, 1)));
+
+            Assert.Equal(new[] { "Hub", "Leaf", "Gem" }, Names(nodes));
+            Assert.Contains("PostGenRuleFailed : LeafProcessPostGRuleDescriptor", errors);
         }
 
         [Fact]

@@ -146,6 +146,26 @@ namespace Generator.Tests
         }
 
         [Fact]
+        public void LightingIsMadeWhenTheCameraHasNoParticleEffect()
+        {
+            while (Camera.main != null)
+            {
+                Object.DestroyImmediate(Camera.main.gameObject);
+            }
+
+            GameObject bareCamera = new GameObject("Bare Camera") { tag = "MainCamera" };
+            bareCamera.AddComponent<Camera>();
+            LevelArtDescriptor art = Art(true);
+            art.particuleCam.enable = true;
+            art.particuleCam.particuleTex = new Texture2D();
+
+            LevelArtGenerator.PostprocessLevelArt(null, TwoRoomsSideBySide, art);
+
+            Assert.True(GameObject.Find("ArtLevelSetting"));
+            Object.DestroyImmediate(bareCamera);
+        }
+
+        [Fact]
         public void FrameStartAppliesTheLightingAndSkipsFogWhenThereIsNone()
         {
             LevelArtDescriptor art = SampleLevel.BuildArt();

@@ -60,8 +60,13 @@ namespace Generator.Tests
             {
                 guid = NewGuid(),
                 levelNodeGrid = new[,] { { LevelNode(cellType.associatedGraphNode) }, { LevelNode(cellType.associatedGraphNode) } },
+                isFixedEntrance = true,
+                fixedEntranceCoords = new UnityEngine.Vector2Int(1, 0),
+                outputCount = 1,
             };
             Link(start, grid);
+            LevelGraph.GridNodeData copy = (LevelGraph.GridNodeData)grid.Copy();
+            Assert.Equal((true, new UnityEngine.Vector2Int(1, 0), 1), (copy.isFixedEntrance, copy.fixedEntranceCoords, copy.outputCount));
             LevelGenerationDescriptor level = LevelOf(Graph("GridGraph", start, grid), startType, cellType);
 
             for (int seed = 1; seed <= 8; seed++)
@@ -169,6 +174,49 @@ namespace Generator.Tests
                 Assert.Equal(3, Assert.Single(layout.rooms[4].connections).otherNodeGraphIndex);
                 TestHost.AssertConnectedWithoutOverlap(layout);
             }
+        }
+
+        [Fact]
+        public void CorridorFixIsAllowedOnTheLastDoorLeftAfterAnotherDoorFailed()
+        {
+            // Walls stand on both sides, so the box overlaps one below either of the two down doors.
+            RoomTypeDescriptor startType = RoomType(Node("TwinStart"), Room("TwinStart", 20, 12, Door(Orientation.right, 19, 6),
+                Door(Orientation.left, 0, 6), Door(Orientation.down, 3, 0), Door(Orientation.down, 16, 0)));
+            RoomTypeDescriptor eastType = RoomType(Node("EastWall"), Room("EastWall", 20, 40, Door(Orientation.left, 0, 30)));
+            RoomTypeDescriptor westType = RoomType(Node("WestWall"), Room("WestWall", 20, 40, Door(Orientation.right, 19, 30)));
+            RoomTypeDescriptor boxType = RoomType(Node("TwinBox"), Room("TwinBox", 30, 12, Door(Orientation.up, 15, 11)));
+            RoomTypeDescriptor corridorType = RoomType(Node("TwinCorridor"), Room("TwinCorridor", 4, 12, Door(Orientation.up, 1, 11), Door(Orientation.down, 1, 0)));
+            LevelGraph.LevelNodeData start = LevelNode(startType.associatedGraphNode);
+            LevelGraph.LevelNodeData east = LevelNode(eastType.associatedGraphNode);
+            LevelGraph.LevelNodeData west = LevelNode(westType.associatedGraphNode);
+            LevelGraph.LevelNodeData box = LevelNode(boxType.associatedGraphNode);
+            Link(start, east);
+            Link(start, west);
+            Link(start, box);
+            LevelGenerationDescriptor level = LevelOf(Graph("TwinGraph", start, east, west, box), startType, eastType, westType, boxType, corridorType);
+            level.corridorFix = corridorType;
+
+            for (int seed = 1; seed <= 6; seed++)
+            {
+                (bool? success, LevelLayout layout) = TestHost.Generate(level, seed);
+
+                Assert.True(success);
+                Assert.Contains("TwinCorridor", RoomNames(layout));
+                TestHost.AssertConnectedWithoutOverlap(layout);
+            }
+        }
+
+        [Fact]
+        public void LevelWithoutSpawnCategoryAmountsStillFinishes()
+        {
+            RoomTypeDescriptor startType = FourDoorType("NoAmountStart");
+            LevelGenerationDescriptor level = Level("NoAmountLevel", Graph("NoAmountGraph", LevelNode(startType.associatedGraphNode)), startType);
+            level.spawnCategoryAmounts = null;
+
+            (bool? success, LevelLayout layout) = TestHost.Generate(level);
+
+            Assert.True(success);
+            Assert.Empty(layout.toSpawnIDs);
         }
 
         [Fact]

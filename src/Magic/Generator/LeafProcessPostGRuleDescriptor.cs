@@ -20,9 +20,9 @@ namespace Magic.Generator
 			List<GraphGenerator.RuleToApply> possibleRulesForCurrentNode = new List<GraphGenerator.RuleToApply>();
 
 			// Repeats until no leaf of nodeType is left, because applied rules can create new
-			// leaves of that type; if no rule ever turns a leaf into something else, this never
-			// ends.
-			while (true)
+			// leaves of that type, or until a pass meets a leaf that no rule can take; if no rule
+			// ever turns a leaf into something else, this never ends.
+			while (!result)
 			{
 				possibleRulesForCurrentNode.Clear();
 				var toChange = GraphGenerator.GetAllLeafOfType(g, this.nodeType);
@@ -46,12 +46,18 @@ namespace Magic.Generator
 						}
 					}
 
+					// A leaf that no rule can take is left as it is, and the rule fails.
+					if (possibleRulesForCurrentNode.Count <= 0)
+					{
+						result = true;
+						continue;
+					}
+
 					// Weighted pick: with weights 1 and 3 the total is 4, a draw of 2.5 passes 1
 					// and lands under 4, so index 1 is chosen.
 					var chosenValue = GraphGenerator.NextFloat(random) * totalChance;
 					var currentCumSum = 0f;
-					// If the draw reaches no bucket, index 0 is the fallback; with no candidate at
-					// all, indexing the empty list throws.
+					// If the draw reaches no bucket, index 0 is the fallback.
 					var chosenIndex = 0;
 					for (var j = 0; j < possibleRulesForCurrentNode.Count; j++)
 					{
@@ -67,7 +73,7 @@ namespace Magic.Generator
 				}
 			}
 
-			// result is never set, so this always returns true.
+			// false means some leaf had no rule to apply.
 			return !result;
 		}
 	}

@@ -1018,9 +1018,10 @@ namespace Magic.Generator
                                                                                                      && !excludedCurrentRoomDoors.Contains(door)
                                                                                                 && RoomTypeContainsDoorWithDirectionOpposedTo(roomTypeDesc, door.door.orientation, allExcludedRooms, DoorData.DoorInOut.Out));
                                             // Set when the door just chosen is the last usable
-                                            // one; only then is a corridor fix allowed, so
-                                            // corridors are a last resort.
-                                            currentRoomNriHasNoMoreDoors = excludedCurrentRoomDoors.Count == nbDoors - 1;
+                                            // one (nbDoors leaves out the doors already tried);
+                                            // only then is a corridor fix allowed, so corridors
+                                            // are a last resort.
+                                            currentRoomNriHasNoMoreDoors = nbDoors == 1;
                                         }
                                         catch (Exception e)
                                         {
@@ -1313,10 +1314,9 @@ namespace Magic.Generator
                     layout.toSpawnIDs = new List<int>();
                     layout.inSecretDoorsIDs = new List<int>();
                     
-                    // Without spawn category amounts the coroutine ends without invoking the
-                    // callback.
+                    // Without spawn category amounts no spawner is randomized, as with an empty list.
                     if (level.spawnCategoryAmounts == null)
-                        yield break;
+                        level.spawnCategoryAmounts = new List<LevelGenerationDescriptor.SpawnCategoryAmount>();
                     
                     foreach (RoomNode node in layout.rooms)
                     {
@@ -1900,7 +1900,7 @@ namespace Magic.Generator
                         if (nbPossibleSpots > 1)
                         {
                             //we prefer to go directly to the path that we came from
-                            if (bestOrientation != (Orientation) orientation)
+                            if (bestOrientation == (Orientation) orientation)
                             {
                                 continue;
                             }

@@ -48,6 +48,12 @@ namespace Magic.Generator
 			{
 				return false;
 			}
+			// On a full node the last neighbour is moved to the end of a Depth chain, so every node
+			// of the chain after the first needs a link back and one forward.
+			if (dOrB == DepthOrBreadth.Depth && node.AvailableLinksCount <= 0 && this.resultNodes.Count > 1 && this.resultNodes.FindIndex(1, n => n.maxPossibleLinks < 2) >= 0)
+			{
+				return false;
+			}
 			if (dOrB == DepthOrBreadth.Breadth)
 			{
 				// Breadth hangs every extra result on the original node, so it needs one free link

@@ -189,18 +189,18 @@ namespace Magic.Generator.Art
                 if (vfxCam == null)
                     vfxCam = Camera.main.GetComponentInChildren<VisualEffect>();
 
-                // With no camera effect the method returns here, so the lighting components below
-                // are not created for this level.
-                if (vfxCam == null)
-                    return;
-
-                vfxCam.enabled = true;
-                vfxCam.SetTexture("particuleTex" , levelArtDescriptor.particuleCam.particuleTex);
-                vfxCam.SetVector2("minMaxLifetime", levelArtDescriptor.particuleCam.minMaxLifeTime);
-                vfxCam.SetVector2("minMaxSize", levelArtDescriptor.particuleCam.minMaxSize);
-                vfxCam.SetGradient("colorOverLifeTime", levelArtDescriptor.particuleCam.colorOverLifeTime);
-                vfxCam.SetVector2("forceBias", levelArtDescriptor.particuleCam.forceBias);
-                vfxCam.SetFloat("noiseAmplitude", levelArtDescriptor.particuleCam.noiseAmplitude);
+                // With no camera effect there are no particles, but the lighting below is still
+                // made.
+                if (vfxCam != null)
+                {
+                    vfxCam.enabled = true;
+                    vfxCam.SetTexture("particuleTex" , levelArtDescriptor.particuleCam.particuleTex);
+                    vfxCam.SetVector2("minMaxLifetime", levelArtDescriptor.particuleCam.minMaxLifeTime);
+                    vfxCam.SetVector2("minMaxSize", levelArtDescriptor.particuleCam.minMaxSize);
+                    vfxCam.SetGradient("colorOverLifeTime", levelArtDescriptor.particuleCam.colorOverLifeTime);
+                    vfxCam.SetVector2("forceBias", levelArtDescriptor.particuleCam.forceBias);
+                    vfxCam.SetFloat("noiseAmplitude", levelArtDescriptor.particuleCam.noiseAmplitude);
+                }
             }
             else
             {
@@ -401,7 +401,7 @@ namespace Magic.Generator.Art
             if (vfxCam != null)
                 vfxCam.enabled = false;
 
-            LoadSchedulerNotifier.OnUnloadEnd -= DestroyTemporaryVisuals;
+            LoadSchedulerNotifier.OnUnloadStart -= DestroyTemporaryVisuals;
         }
         #endregion
     }
