@@ -18,12 +18,12 @@ namespace Magic.Generator
         /// </summary>
         public void OnEnable()
         {
-            nodesCreator = SingletonScriptableObject<NodesCreator>.Instance;
-            rulesCreator = SingletonScriptableObject<RulesCreator>.Instance;
-            graphDescriptorAssetCreator = SingletonScriptableObject<GraphDescriptorAssetCreator>.Instance;
-            levelDescriptorAssetCreator = SingletonScriptableObject<LevelDescriptorAssetCreator>.Instance;
-            roomAssetCreator = SingletonScriptableObject<RoomAssetCreator>.Instance;
-            roomTypeAssetCreator = SingletonScriptableObject<RoomTypeAssetCreator>.Instance;
+            nodesCreator = NodesCreator.Instance;
+            rulesCreator = RulesCreator.Instance;
+            graphDescriptorAssetCreator = GraphDescriptorAssetCreator.Instance;
+            levelDescriptorAssetCreator = LevelDescriptorAssetCreator.Instance;
+            roomAssetCreator = RoomAssetCreator.Instance;
+            roomTypeAssetCreator = RoomTypeAssetCreator.Instance;
         }
     }
 }

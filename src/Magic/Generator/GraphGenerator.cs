@@ -96,18 +96,18 @@ namespace Magic.Generator
 
                 descriptor = graph.graphDescriptor.initialNode
             };
-            SingletonScriptableObject<GraphGenerator>.Instance.currentGraph = graph;
+            Instance.currentGraph = graph;
             // Seed is refreshed before the generator's Random is created, so every run uses a
             // fresh seed, while a fixed seed replays the same graph.
-            if (SingletonScriptableObject<GraphGenerator>.Instance.autoSeedRefresh)
+            if (Instance.autoSeedRefresh)
             {
-                SingletonScriptableObject<GraphGenerator>.Instance.RandomizeSeed();
+                Instance.RandomizeSeed();
             }
-            SingletonScriptableObject<GraphGenerator>.Instance.CurrentRandom = new System.Random(SingletonScriptableObject<GraphGenerator>.Instance.seed);
+            Instance.CurrentRandom = new System.Random(Instance.seed);
             List<GraphNode> allNodes = new List<GraphNode> {graph.data.rootNode};
             List<GraphNode> excludedNodes = new List<GraphNode>();
-            SingletonScriptableObject<GraphGenerator>.Instance.IterationsDone = 0;
-            SingletonScriptableObject<GraphGenerator>.Instance.fail = FailType.None;
+            Instance.IterationsDone = 0;
+            Instance.fail = FailType.None;
             
             // Rule apply counts are reset so counts from a previous run or retry don't leak into
             // this one.
@@ -118,11 +118,11 @@ namespace Magic.Generator
 
             // Stops on the first failure, after iterationCount applied rules, or when no node has
             // a free link left.
-            while (SingletonScriptableObject<GraphGenerator>.Instance.fail == FailType.None && SingletonScriptableObject<GraphGenerator>.Instance.IterationsDone < SingletonScriptableObject<GraphGenerator>.Instance.iterationCount && allNodes.Count > 0)
+            while (Instance.fail == FailType.None && Instance.IterationsDone < Instance.iterationCount && allNodes.Count > 0)
             {
                 if (!CleanNodeList(allNodes))
                 {
-                    SingletonScriptableObject<GraphGenerator>.Instance.fail = FailType.NoNodeAfterClean;
+                    Instance.fail = FailType.NoNodeAfterClean;
                     break;
                 }
                 
@@ -135,12 +135,12 @@ namespace Magic.Generator
                     // null with no exclusions means there was nothing to pick.
                     if (excludedNodes.Count > 0)
                     {
-                        SingletonScriptableObject<GraphGenerator>.Instance.fail = FailType.NoPossibleRule;
+                        Instance.fail = FailType.NoPossibleRule;
                         break;
                     }
                     else
                     {
-                        SingletonScriptableObject<GraphGenerator>.Instance.fail = FailType.NoPossibleNode;
+                        Instance.fail = FailType.NoPossibleNode;
                         break;
                     }
                     
@@ -158,18 +158,18 @@ namespace Magic.Generator
                 rule.rule.ApplyRule(node, graph, allNodes);
                 rule.OnApplyRule();
                 UpdateNodeList(allNodes);
-                SingletonScriptableObject<GraphGenerator>.Instance.IterationsDone++;
+                Instance.IterationsDone++;
 
                 if (!CleanNodeList(allNodes))
                 {
-                    SingletonScriptableObject<GraphGenerator>.Instance.fail = FailType.NoNodeAfterClean;
+                    Instance.fail = FailType.NoNodeAfterClean;
                     break;
                 }
 
                 excludedNodes.Clear();
                 if (wait)
                 {
-                    yield return new WaitForSecondsRealtime(SingletonScriptableObject<GraphGenerator>.Instance.waitBetweenStepByStepGeneration);
+                    yield return new WaitForSecondsRealtime(Instance.waitBetweenStepByStepGeneration);
                 }
             }
 
@@ -178,23 +178,23 @@ namespace Magic.Generator
             for (var index = 0; index < graph.graphDescriptor.postGenerationRules.Count; index++)
             {
                 if (!graph.graphDescriptor.postGenerationRules[index].OnApplyRule(graph, allNodes,
-                        SingletonScriptableObject<GraphGenerator>.Instance.CurrentRandom))
+                        Instance.CurrentRandom))
                 {
                     MagicDebug.DebugLogError(
-                        "PostGenRuleFailed : " + graph.graphDescriptor.postGenerationRules[index].name + " seed: " + SingletonScriptableObject<GraphGenerator>.Instance.seed + " Iterations: " + SingletonScriptableObject<GraphGenerator>.Instance.iterationCount);
+                        "PostGenRuleFailed : " + graph.graphDescriptor.postGenerationRules[index].name + " seed: " + Instance.seed + " Iterations: " + Instance.iterationCount);
                 }
             }
 
             // On failure a new coroutine is started with a new seed until maxGraphGenerationTries
             // is reached; it regenerates currentGraph, the graph passed in, and
             // currentGenerationTryCpt is reset only by GenerateGraph.
-            if (SingletonScriptableObject<GraphGenerator>.Instance.fail != FailType.None)
+            if (Instance.fail != FailType.None)
             {
-                SingletonScriptableObject<GraphGenerator>.Instance.currentGenerationTryCpt++;
-                if (SingletonScriptableObject<GraphGenerator>.Instance.currentGenerationTryCpt < SingletonScriptableObject<GraphGenerator>.Instance.maxGraphGenerationTries)
+                Instance.currentGenerationTryCpt++;
+                if (Instance.currentGenerationTryCpt < Instance.maxGraphGenerationTries)
                 {
-                    SingletonScriptableObject<GraphGenerator>.Instance.RandomizeSeed();
-                    GeneratorUtility.StartCoroutine(Generate(SingletonScriptableObject<GraphGenerator>.Instance.currentGraph, wait), SingletonScriptableObject<GraphGenerator>.Instance);
+                    Instance.RandomizeSeed();
+                    GeneratorUtility.StartCoroutine(Generate(Instance.currentGraph, wait), Instance);
                     
                 }
             }
@@ -335,7 +335,7 @@ namespace Magic.Generator
             for (int r = 0; r < desc.allRules.Count; r++)
             {
                 if (desc.allRules[r].rule.RespectAllSubRules(desc.allRules[r],
-                        SingletonScriptableObject<GraphGenerator>.Instance.currentGraph, allNodes, node) &&
+                        Instance.currentGraph, allNodes, node) &&
                     desc.allRules[r].rule.CanNodeBeUsed(node,allNodes))
                 {
                     ruleList.AddUniqueList(desc.allRules[r]);
@@ -344,7 +344,7 @@ namespace Magic.Generator
             }
 
 
-            var rd = NextFloat(SingletonScriptableObject<GraphGenerator>.Instance.CurrentRandom) * chanceSum;
+            var rd = NextFloat(Instance.CurrentRandom) * chanceSum;
             float sum = 0f;
             int chosenIndex = 0;
             for (int i = 0; i < ruleList.Count; i++)
@@ -383,7 +383,7 @@ namespace Magic.Generator
             }
 
             float chanceSum = GetNodesChancesSum(possibleNodes, desc);
-            var rd = NextFloat(SingletonScriptableObject<GraphGenerator>.Instance.CurrentRandom) * chanceSum;
+            var rd = NextFloat(Instance.CurrentRandom) * chanceSum;
             float sum = 0f;
             int chosenIndex = 0;
             for (int i = 0; i < possibleNodes.Count; i++)
@@ -449,7 +449,7 @@ namespace Magic.Generator
         public static List<GraphNode> GetAllLeafOfType(Graph g, NodeDescriptor n)
         {
             List<GraphNode> res = new List<GraphNode>();
-            List<GraphNode> all = GraphGenerator.GetAllNodes(g);
+            List<GraphNode> all = GetAllNodes(g);
             for (int i = 0; i < all.Count; i++)
             {
                 if (all[i].AvailableLinksCount >= 1 && all[i].descriptor == n)
@@ -464,7 +464,7 @@ namespace Magic.Generator
         public static GraphNode GetRandomNodeOfType(Graph g,NodeDescriptor n)
         {
                 int count = 0;
-            List<GraphNode> all = GraphGenerator.GetAllNodes(g);
+            List<GraphNode> all = GetAllNodes(g);
             GraphNode res = null;
             for (int i = 0; i < all.Count; i++)
             {
@@ -477,7 +477,7 @@ namespace Magic.Generator
             
             // Next(0, 0) returns 0, so with no matching node the loop finds nothing and null is
             // returned.
-            int rd = SingletonScriptableObject<GraphGenerator>.Instance.CurrentRandom.Next(0, count);
+            int rd = Instance.CurrentRandom.Next(0, count);
 
             int c = 0;
             for (int i = 0; i < all.Count; i++)
@@ -501,7 +501,7 @@ namespace Magic.Generator
         public static List<GraphNode> GetAllNodesOfType(Graph g, NodeDescriptor n)
         {
             List<GraphNode> res = new List<GraphNode>();
-            List<GraphNode> all = GraphGenerator.GetAllNodes(g);
+            List<GraphNode> all = GetAllNodes(g);
             for (int i = 0; i < all.Count; i++)
             {
                 if (all[i].descriptor == n)
@@ -516,7 +516,7 @@ namespace Magic.Generator
         public static int GetNodeTypeCount(Graph g, NodeDescriptor n)
         {
             int count = 0;
-            List<GraphNode> all = GraphGenerator.GetAllNodes(g);
+            List<GraphNode> all = GetAllNodes(g);
             for (int i = 0; i < all.Count; i++)
             {
                 if (all[i].descriptor == n)
@@ -579,7 +579,7 @@ namespace Magic.Generator
         private static void UpdateNodeList(List<GraphNode> nodeList)
         {
             nodeList.Clear();
-            FillNodeListRecursive(SingletonScriptableObject<GraphGenerator>.Instance.currentGraph.data.rootNode, nodeList);
+            FillNodeListRecursive(Instance.currentGraph.data.rootNode, nodeList);
         }
 
         public static List<GraphNode> GetAllNodes(Graph g)
@@ -622,7 +622,7 @@ namespace Magic.Generator
 
         public static GraphNode GetFirstNodeOfType(NodeDescriptor type)
         {
-            List<GraphNode> nodes = GetAllNodes(SingletonScriptableObject<GraphGenerator>.Instance.currentGraph);
+            List<GraphNode> nodes = GetAllNodes(Instance.currentGraph);
 
             for (int i = 0; i < nodes.Count; i++)
             {
@@ -664,7 +664,7 @@ namespace Magic.Generator
         /// </summary>
         public static int GetNodeDistance(GraphNode u, GraphNode v)
         {
-            List<GraphNode> nodes = GetAllNodes(SingletonScriptableObject<GraphGenerator>.Instance.currentGraph);
+            List<GraphNode> nodes = GetAllNodes(Instance.currentGraph);
             List<NodeHelpDistance> helper = new List<NodeHelpDistance>();
             for (int i = 0; i < nodes.Count; i++)
                 helper.Add(new NodeHelpDistance()

@@ -21,7 +21,7 @@ namespace Magic.Generator
             List<GraphGenerator.GraphNode> otherNodes, GraphGenerator.GraphNode node)
         {
 
-            float currentIterationRatio =   SingletonScriptableObject<GraphGenerator>.Instance.IterationsDone / (float) SingletonScriptableObject<GraphGenerator>.Instance.iterationCount;
+            float currentIterationRatio =   GraphGenerator.Instance.IterationsDone / (float) GraphGenerator.Instance.iterationCount;
             return (currentIterationRatio >= minIterationsRatio)&&(currentIterationRatio<=maxIterationsRatio);
 
         }

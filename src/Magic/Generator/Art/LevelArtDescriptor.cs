@@ -28,15 +28,15 @@ namespace Magic.Generator.Art
                 // Defaults leave the effect off; the copied values take effect once enabled.
                 enable = false;
                 
-                particuleTex = SingletonSerializedScriptableObject<BaseArtLevelSetting>.Instance.particuleCamDefault.particuleTex;
-                minMaxLifeTime = SingletonSerializedScriptableObject<BaseArtLevelSetting>.Instance.particuleCamDefault.minMaxLifeTime;
-                minMaxSize = SingletonSerializedScriptableObject<BaseArtLevelSetting>.Instance.particuleCamDefault.minMaxSize;
+                particuleTex = BaseArtLevelSetting.Instance.particuleCamDefault.particuleTex;
+                minMaxLifeTime = BaseArtLevelSetting.Instance.particuleCamDefault.minMaxLifeTime;
+                minMaxSize = BaseArtLevelSetting.Instance.particuleCamDefault.minMaxSize;
 
                 colorOverLifeTime = new Gradient();
-                colorOverLifeTime.SetKeys(SingletonSerializedScriptableObject<BaseArtLevelSetting>.Instance.particuleCamDefault.colorOverLifeTime.colorKeys, SingletonSerializedScriptableObject<BaseArtLevelSetting>.Instance.particuleCamDefault.colorOverLifeTime.alphaKeys);
+                colorOverLifeTime.SetKeys(BaseArtLevelSetting.Instance.particuleCamDefault.colorOverLifeTime.colorKeys, BaseArtLevelSetting.Instance.particuleCamDefault.colorOverLifeTime.alphaKeys);
                 
-                forceBias = SingletonSerializedScriptableObject<BaseArtLevelSetting>.Instance.particuleCamDefault.forceBias;
-                noiseAmplitude = SingletonSerializedScriptableObject<BaseArtLevelSetting>.Instance.particuleCamDefault.noiseAmplitude;
+                forceBias = BaseArtLevelSetting.Instance.particuleCamDefault.forceBias;
+                noiseAmplitude = BaseArtLevelSetting.Instance.particuleCamDefault.noiseAmplitude;
 
             }
         }
