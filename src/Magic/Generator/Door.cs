@@ -39,7 +39,7 @@ namespace Magic.Generator
 
 		public void OnDrawGizmos()
 		{
-			DrawArrow.ForGizmo(this.transform.position, (Vector3)GetDirection(), Color.green, .25f, 20f);
+			DrawArrow.ForGizmo(this.transform.position, GetDirection(), Color.green, .25f, 20f);
 
 		}
 

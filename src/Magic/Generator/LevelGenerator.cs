@@ -436,10 +436,10 @@ namespace Magic.Generator
             graphNodeArray[x+xOffset, y+yOffset].linkedNodes.Add(graphNodeArray[x, y]);
             graphNodeArray[x, y].linkedNodes.Add(graphNodeArray[x+xOffset, y+yOffset]);
 
-            List<DoorData> availableDoors = (roomDescArray[x, y] as RoomDescriptor).doors.FindAll(
-                d => (int) d.orientation == (yOffset == 0? (int)Door.Orientation.left : (int)Door.Orientation.down));
-            List<DoorData> availableOtherRoomDoors = (roomDescArray[x+xOffset, y+yOffset] as RoomDescriptor).doors.FindAll(
-                d => (int) d.orientation == (yOffset == 0? (int)Door.Orientation.right : (int)Door.Orientation.up));
+            List<DoorData> availableDoors = roomDescArray[x, y].doors.FindAll(
+                d => d.orientation == (yOffset == 0? Door.Orientation.left : Door.Orientation.down));
+            List<DoorData> availableOtherRoomDoors = roomDescArray[x+xOffset, y+yOffset].doors.FindAll(
+                d => d.orientation == (yOffset == 0? Door.Orientation.right : Door.Orientation.up));
             
             // A room with no left or down doors just leaves that side unconnected; only a mismatch
             // on the other side is treated as an error.
@@ -456,9 +456,9 @@ namespace Magic.Generator
             if (availableDoors.Count != availableOtherRoomDoors.Count)
             {
                 throw new Exception("Error, these two rooms doors are not lined up properly:" 
-                    + "\nNode: " + (graphNodeArray[x, y] as GraphGenerator.GraphNode).descriptor.name 
+                    + "\nNode: " + graphNodeArray[x, y].descriptor.name 
                     + " Room: " + roomDescArray[x, y].name  
-                    + "\nNode: " + (graphNodeArray[x+xOffset, y+yOffset] as GraphGenerator.GraphNode).descriptor.name
+                    + "\nNode: " + graphNodeArray[x+xOffset, y+yOffset].descriptor.name
                     + " Room: " + roomDescArray[x+xOffset, y+yOffset].name);
             }
             // Between one and all of the matching door pairs are opened; Next's upper bound is
@@ -569,9 +569,8 @@ namespace Magic.Generator
                     RoomDoor childDoor = null;
                     
                     //look up for compatible doors on the child, the child orientation needs to be head back to our doors
-                    var v = childGridNri.allDoors.Where(door => door.available && door.door.doorInOut != DoorData.DoorInOut.Out
-                        && !excludedChildDoors.Contains(door) && door.door.orientation == Door.GetOpposedOrientation(currentRoomDoor.door.orientation));
-                    List<RoomDoor> roomDoors = v.ToList();
+                    List<RoomDoor> roomDoors = childGridNri.allDoors.Where(door => door.available && door.door.doorInOut != DoorData.DoorInOut.Out
+                        && !excludedChildDoors.Contains(door) && door.door.orientation == Door.GetOpposedOrientation(currentRoomDoor.door.orientation)).ToList();
                     if (roomDoors == null || roomDoors.Count == 0)
                     {
                         foundCompatibleDoor = false;
@@ -801,7 +800,7 @@ namespace Magic.Generator
                         {
                             //instanciate node
                             RoomTypeDescriptor roomTypeDesc = 
-                                GetRoomTypeFromNodeType((startLevelNodeData as LevelGraph.LevelNodeData).nodeDescriptor);
+                                GetRoomTypeFromNodeType(startLevelNodeData.nodeDescriptor);
                             RoomTypeDescriptor.RoomDescAndChances currentRoom = 
                                 roomTypeDesc.ChooseRoom(currentRandom, allExcludedRooms);
                             currentNodeRoomInst = new NodeRoomDescAndInstance(currentRoom.RoomDescriptor); 
@@ -939,20 +938,17 @@ namespace Magic.Generator
                                     
                                     break;
                                 }
-                                case LevelGraph.LevelNodeData currentNodeData:
+                                case LevelGraph.LevelNodeData childLevelNode:
                                 {
                                     excludedCurrentRoomDoors.Clear();
 
                                     nodeRoom = new NodeRoomDescAndInstance();
-                                    nodeRoom.node = currentNodeData;
+                                    nodeRoom.node = childLevelNode;
 
-                                    LevelGraph.LevelNodeData childLevelNode =
-                                        (nodeRoom as NodeRoomDescAndInstance)?.node as LevelGraph.LevelNodeData;
-                                    NodeDescriptor childNriNodeDesc = childLevelNode?.nodeDescriptor;
                                     RoomTypeDescriptor roomTypeDesc = null;
                                     try
                                     {
-                                        roomTypeDesc = GetRoomTypeFromNodeType(childNriNodeDesc);
+                                        roomTypeDesc = GetRoomTypeFromNodeType(childLevelNode.nodeDescriptor);
                                     }
                                     catch (Exception e)
                                     {
@@ -1823,13 +1819,13 @@ namespace Magic.Generator
             }
             // Reuses one dictionary across calls; every direction is reset to -1, meaning no room
             // found that way.
-            foreach(int i in Enum.GetValues(typeof(Door.Orientation)))
+            foreach(Door.Orientation direction in Enum.GetValues(typeof(Door.Orientation)))
             {
-                if (!fourDistances.ContainsKey((Door.Orientation)i))
+                if (!fourDistances.ContainsKey(direction))
                 {
-                    fourDistances.Add((Door.Orientation)i, -1f);
+                    fourDistances.Add(direction, -1f);
                 }
-                fourDistances[(Door.Orientation)i] = -1;
+                fourDistances[direction] = -1;
             }
             
 
@@ -2181,7 +2177,7 @@ namespace Magic.Generator
                         RoomNode newRoomNode = new RoomNode
                         {
                             roomCategory = currentNodeData.roomCategory == -1? currentNodeData.nodeDescriptor.roomCategory : currentNodeData.roomCategory,
-                            roomDesc = (currentRoom as NodeRoomDescAndInstance)!.roomDesc,
+                            roomDesc = (currentRoom as NodeRoomDescAndInstance).roomDesc,
                             position = currentRoom.position,
                             connections = new List<RoomConnection>(),
                             graphIndex = count,

@@ -165,11 +165,11 @@ namespace Magic.Generator.Art
                     // An asset already loaded through this reference is used at once; otherwise
                     // the load is asynchronous and the handle is kept so the unload can release
                     // it.
-                    if (((AssetReference)levelArtDescriptor.backgroundPrefab.asset).Asset)
-                        EffectiveUseBackgroundPrefab(((AssetReference)levelArtDescriptor.backgroundPrefab.asset).Asset as GameObject, offset);
+                    if (levelArtDescriptor.backgroundPrefab.asset.Asset)
+                        EffectiveUseBackgroundPrefab(levelArtDescriptor.backgroundPrefab.asset.Asset as GameObject, offset);
                     else
                     {
-                        backgroundPrefab = ((AssetReference)levelArtDescriptor.backgroundPrefab.asset).LoadAssetAsync<GameObject>();
+                        backgroundPrefab = levelArtDescriptor.backgroundPrefab.asset.LoadAssetAsync<GameObject>();
                         // Unsubscribing first means a handle that has already completed is not
                         // given the callback twice.
                         backgroundPrefab.Completed -= OnLoadedBackgroundPrefab;
