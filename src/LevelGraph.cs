@@ -37,7 +37,7 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
 
         public abstract NodeData Copy();
         public abstract string GetName();
-        public virtual void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLeveGraph)
+        public virtual void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLevelGraph)
         {
             return;
         }
@@ -165,7 +165,7 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
             return copy;
         }
 
-        public override void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLeveGraph)
+        public override void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLevelGraph)
         {
             // Only the first incoming link is used; the port on that parent which points at this
             // node is the one redirected.
@@ -249,7 +249,7 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
             return copy;
         }
 
-        public override void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLeveGraph)
+        public override void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLevelGraph)
         {
             // Replaces this node with a plain level node using the same guid and ports, so
             // neighbours need no rewiring; its port lists are new lists holding the same port
@@ -286,7 +286,7 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
             }
 
             levelNodeBuilder.nodeDescriptor = nodesToChoose[nodeToUseIndex].Item1;
-            finalLeveGraph.nodes.Add(guid, levelNodeBuilder);
+            finalLevelGraph.nodes.Add(guid, levelNodeBuilder);
         }
 
         public override string GetName()
@@ -318,7 +318,7 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
         /// Each output is joined to a distinct, randomly picked input; inputs left unpicked are cut
         /// from their parents.
         /// </summary>
-        public override void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLeveGraph)
+        public override void ProcessNodeLogic(Dictionary<string, NodeData> otherNodesDico, System.Random currentRandom, Dictionary<GraphCondition, bool> conditionOverrides, LevelGenerator.FinalLevelGraph finalLevelGraph)
         {
             List<int> linkedIndexes = new List<int>();
 

@@ -63,14 +63,14 @@ namespace Magic.Generator
                 {
 
 
-                    SubstitutionRuleDescriptor rupp = GetAppliableRule(possibleNodesToSubstitute[indexToSubstitute]);
+                    SubstitutionRuleDescriptor substitutionRule = GetAppliableRule(possibleNodesToSubstitute[indexToSubstitute]);
                         if (
-                            rupp.RespectAllSubRules(new GraphGenerator.RuleToApply()
+                            substitutionRule.RespectAllSubRules(new GraphGenerator.RuleToApply()
                             {
-                                rule = rupp
+                                rule = substitutionRule
                             },g,otherNodes,possibleNodesToSubstitute[indexToSubstitute])
                             &&
-                            rupp.ApplyRule(possibleNodesToSubstitute[indexToSubstitute],g, otherNodes)
+                            substitutionRule.ApplyRule(possibleNodesToSubstitute[indexToSubstitute],g, otherNodes)
                             )
                         {
                             applyCount++;

@@ -28,12 +28,12 @@ namespace Magic.Generator
 
 		public DoorData GetData()
 		{
-			DoorData t = new DoorData();
+			DoorData data = new DoorData();
 			// The offset moves the link point away from the transform so doors of two rooms can be
 			// matched.
-			t.localPosition = (Vector2) this.transform.localPosition + offsetLinkOtherDoors; //offsetLinkOtherDoor
-			t.orientation = orientation;
-			return t;
+			data.localPosition = (Vector2) this.transform.localPosition + offsetLinkOtherDoors; //offsetLinkOtherDoor
+			data.orientation = orientation;
+			return data;
 		}
 
 

@@ -16,13 +16,13 @@ namespace Magic.Generator
 		{
 			// The base call only returns true, so its result is ignored.
 			base.OnApplyRule(g, otherNodes, random);
-			bool result = false;
+			bool failed = false;
 			List<GraphGenerator.RuleToApply> possibleRulesForCurrentNode = new List<GraphGenerator.RuleToApply>();
 
 			// Repeats until no leaf of nodeType is left, because applied rules can create new
 			// leaves of that type, or until a pass meets a leaf that no rule can take; if no rule
 			// ever turns a leaf into something else, this never ends.
-			while (!result)
+			while (!failed)
 			{
 				possibleRulesForCurrentNode.Clear();
 				var toChange = GraphGenerator.GetAllLeafOfType(g, this.nodeType);
@@ -49,7 +49,7 @@ namespace Magic.Generator
 					// A leaf that no rule can take is left as it is, and the rule fails.
 					if (possibleRulesForCurrentNode.Count <= 0)
 					{
-						result = true;
+						failed = true;
 						continue;
 					}
 
@@ -74,7 +74,7 @@ namespace Magic.Generator
 			}
 
 			// false means some leaf had no rule to apply.
-			return !result;
+			return !failed;
 		}
 	}
 }

@@ -21,30 +21,30 @@ namespace Magic.Generator
 
 		public override bool OnApplyRule(GraphGenerator.Graph g, List<GraphGenerator.GraphNode> otherNodes, Random random)
 		{
-			var result = false;
+			var failed = false;
 			var currentCount = GraphGenerator.GetNodeTypeCount(g, this.node);
 			if (ruleToApplyIfNotEnough != null)
 			{
-				// result becomes true when no node can take the rule, which ends the loop so it
+				// failed becomes true when no node can take the rule, which ends the loop so it
 				// cannot spin forever.
-				while (currentCount < minimumCount && !result)
+				while (currentCount < minimumCount && !failed)
 				{
-					result = !this.ApplyRuleToPossibleNode(g, otherNodes, this.ruleToApplyIfNotEnough, random);
+					failed = !this.ApplyRuleToPossibleNode(g, otherNodes, this.ruleToApplyIfNotEnough, random);
 					currentCount = GraphGenerator.GetNodeTypeCount(g, this.node);
 				}
 			}
 			// The too-many pass starts from the count left by the first pass.
 			if (ruleToApplyIfTooMany != null)
 			{
-				while (currentCount > maximumCount && !result)
+				while (currentCount > maximumCount && !failed)
 				{
-					result = !this.ApplyRuleToPossibleNode(g, otherNodes, this.ruleToApplyIfTooMany, random);
+					failed = !this.ApplyRuleToPossibleNode(g, otherNodes, this.ruleToApplyIfTooMany, random);
 					currentCount = GraphGenerator.GetNodeTypeCount(g, this.node);
 				}
 			}
 
 			// false means a bound could not be reached.
-			return !result;
+			return !failed;
 		}
 
 		private bool ApplyRuleToPossibleNode(GraphGenerator.Graph g, List<GraphGenerator.GraphNode> otherNodes, SubstitutionRuleDescriptor ruleToApply, Random random)
@@ -52,10 +52,9 @@ namespace Magic.Generator
 			var allNodes = GraphGenerator.GetAllNodesOfType(g, ruleToApply.startingNode);
 			for (var i = 0; i < allNodes.Count; i++)
 			{
-				var temp = new GraphGenerator.RuleToApply { rule = ruleToApply };
 				// The rule is checked against a fresh RuleToApply, so sub-rules that count
 				// applications see a new entry, not the ones recorded during growth.
-				if (!ruleToApply.CanNodeBeUsed(allNodes[i], otherNodes) || !ruleToApply.RespectAllSubRules(temp, g, otherNodes, allNodes[i]))
+				if (!ruleToApply.CanNodeBeUsed(allNodes[i], otherNodes) || !ruleToApply.RespectAllSubRules(new GraphGenerator.RuleToApply { rule = ruleToApply }, g, otherNodes, allNodes[i]))
 				{
 					// Removes in place and steps back so the next element is not skipped.
 					allNodes.RemoveAt(i);

@@ -24,9 +24,9 @@ namespace Magic.Generator
 			// one-way.
 			var allNodes = GraphGenerator.GetAllNodes(graph);
 
-			foreach (var t in allNodes)
+			foreach (var graphNode in allNodes)
 			{
-				t.RemoveLinkTo(node);
+				graphNode.RemoveLinkTo(node);
 			}
 
 			return true;

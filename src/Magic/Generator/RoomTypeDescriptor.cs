@@ -149,15 +149,15 @@ namespace Magic.Generator
             // No fitting room, or all weights zero, gives null.
             if (totalChancesToBeChosen <= 0) return null;
 		    
-            // Strict a < b: a zero-weight room is never picked.
-            float a = (float)rand.NextDouble() * totalChancesToBeChosen;
-            float b = 0;
+            // The comparison is strict, so a zero-weight room is never picked.
+            float targetChance = (float)rand.NextDouble() * totalChancesToBeChosen;
+            float currentChance = 0;
 
             int chosenRoom = -1;
             for (int i = 0; i < roomsToChooseFrom.Count; i++)
             {
-                b += roomsToChooseFrom[i].weight;
-                if (a < b)
+                currentChance += roomsToChooseFrom[i].weight;
+                if (targetChance < currentChance)
                 {
                     chosenRoom = i;
                     break;

@@ -65,15 +65,15 @@ namespace Magic.Generator
             }
         
             // Weighted pick: with weights 1 and 3, values up to 1 select the first and 1 to 4 the
-            // second. If every weight is zero, target and p are both 0, so the first entry is
+            // second. If every weight is zero, both chances are 0, so the first entry is
             // picked.
             float targetChance = (float)rand.NextDouble() * totalChanceToHappen;
-            float p = 0f;
+            float currentChance = 0f;
 
             for (int i = 0; i < canHappenE.Count; i++)
             {
-                p += canHappenE[i].chanceToHappen;
-                if (targetChance <= p)
+                currentChance += canHappenE[i].chanceToHappen;
+                if (targetChance <= currentChance)
                 {
                     canHappenE[i].Process(true);
                     return;
@@ -98,12 +98,12 @@ namespace Magic.Generator
             }
 
             float targetChance = (float)rand.NextDouble() * totalChanceToHappen;
-            float p = 0f;
+            float currentChance = 0f;
 
             for (int i = 0; i < canHappenD.Count; i++)
             {
-                p += canHappenD[i].chanceToHappen;
-                if (targetChance <= p)
+                currentChance += canHappenD[i].chanceToHappen;
+                if (targetChance <= currentChance)
                 {
                     canHappenD[i].Process(false);
                     return;

@@ -87,11 +87,11 @@ namespace Magic.Generator.Art
                     xsLines[i] - xsLines[i-1], ysLines[j] - ysLines[j-1]);
 
                     bool isOverlaps = false;
-                    for (int balbla = 0 ; balbla < allRoomsRect.Count; balbla++)
+                    for (int roomIndex = 0 ; roomIndex < allRoomsRect.Count; roomIndex++)
                     {
                         // Rect.Overlaps is strict, so cells that only touch a room along an edge
                         // still count as outside.
-                        if (potentialSquare.Overlaps(allRoomsRect[balbla]))
+                        if (potentialSquare.Overlaps(allRoomsRect[roomIndex]))
                         {
                             isOverlaps = true;
                             break;
@@ -105,13 +105,13 @@ namespace Magic.Generator.Art
 
             // Four corners per cell in the order min, (xMax,yMin), max, (xMin,yMax); the triangle
             // indices below depend on this order.
-            List<Vector3> verticess = new List<Vector3>();
+            List<Vector3> vertices = new List<Vector3>();
             for (int i = 0; i < outsideLevelLines.Count; i++)
             {
-                verticess.Add(outsideLevelLines[i].position);
-                verticess.Add(new Vector3(outsideLevelLines[i].xMax, outsideLevelLines[i].yMin));
-                verticess.Add(new Vector3(outsideLevelLines[i].xMax, outsideLevelLines[i].yMax));
-                verticess.Add(new Vector3(outsideLevelLines[i].xMin, outsideLevelLines[i].yMax));
+                vertices.Add(outsideLevelLines[i].position);
+                vertices.Add(new Vector3(outsideLevelLines[i].xMax, outsideLevelLines[i].yMin));
+                vertices.Add(new Vector3(outsideLevelLines[i].xMax, outsideLevelLines[i].yMax));
+                vertices.Add(new Vector3(outsideLevelLines[i].xMin, outsideLevelLines[i].yMax));
             }
 
             #region  Compute mesh
@@ -147,7 +147,7 @@ namespace Magic.Generator.Art
             var outsideFill = outsideGeneration.AddComponent<MeshFilter>();
             // The default 16-bit index format caps the mesh at 65535 vertices, about 16383 outside
             // cells.
-            var mesh = new Mesh { vertices = verticess.ToArray(), triangles = triangles };
+            var mesh = new Mesh { vertices = vertices.ToArray(), triangles = triangles };
             outsideFill.sharedMesh = mesh;
 
             // Both the mesh and its object are listed because destroying the GameObject does not
