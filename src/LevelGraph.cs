@@ -111,7 +111,7 @@ public class LevelGraph : SerializedScriptableObject, ILevelGenerator
         //so it will retun to its default value (-1) every recompile
         //Seems to work even when entering playmode.
         [NonSerialized, RoomCategories]
-        public int roomCategory = -1;
+        public int roomCategory = RoomCategories.None;
 
         public override NodeData Copy()
         {

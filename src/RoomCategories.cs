@@ -46,7 +46,7 @@ public class RoomCategories : SingletonSerializedScriptableObject<RoomCategories
 	public int GetValueFromName(string name)
 	{
 		// Returns -1, the same as None, when the name is absent or categoryColors is null.
-		return (categoryColors?.FindIndex(s => s.name == name)).GetValueOrDefault(-1);
+		return (categoryColors?.FindIndex(s => s.name == name)).GetValueOrDefault(None);
 	}
 
 	/// <summary>

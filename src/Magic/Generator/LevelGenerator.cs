@@ -2176,7 +2176,7 @@ namespace Magic.Generator
                     {
                         RoomNode newRoomNode = new RoomNode
                         {
-                            roomCategory = currentNodeData.roomCategory == -1? currentNodeData.nodeDescriptor.roomCategory : currentNodeData.roomCategory,
+                            roomCategory = currentNodeData.roomCategory == RoomCategories.None? currentNodeData.nodeDescriptor.roomCategory : currentNodeData.roomCategory,
                             roomDesc = (currentRoom as NodeRoomDescAndInstance).roomDesc,
                             position = currentRoom.position,
                             connections = new List<RoomConnection>(),

@@ -19,6 +19,6 @@ namespace Magic.Generator
         /// Defaults to -1 rather than a valid category; FormerlySerializedAs keeps values saved
         /// under roomType.
         /// </summary>
-        [FormerlySerializedAs("roomType"),RoomCategories] public int roomCategory = -1;
+        [FormerlySerializedAs("roomType"),RoomCategories] public int roomCategory = RoomCategories.None;
     }
 }
