@@ -37,7 +37,7 @@ public class LevelLayout : SerializedScriptableObject, ILevelBag
 		for (int roomIndex = 0; roomIndex < rooms.Count; roomIndex++)
 		{
 			result ??= new List<SceneReference>();
-			if (rooms[roomIndex] == null || rooms[roomIndex].roomDesc == null || rooms[roomIndex].roomDesc == null)
+			if (rooms[roomIndex] == null || rooms[roomIndex].roomDesc == null)
 			{
 				issues?.Add($"Room at index {roomIndex} is invalid.");
 				continue;

@@ -1742,8 +1742,7 @@ namespace Magic.Generator
             };
             nodeData.previousNodes.Add(new LevelGraph.NodeData.IndexedPortData { index = 0, linkedNodeGuid = currentRoom.node.guid});
             nodeData.nextNodes.Add(new LevelGraph.NodeData.IndexedPortData { index = 0, linkedNodeGuid = newRoom.node.guid});
-            // corridorFixCount is never increased in the shown code, so every corridor gets the
-            // same guid suffix.
+            // corridorFixCount is never increased, so every corridor gets the same guid suffix.
             nodeData.guid = "corridorFix_" + corridorFixCount;
             
             NodeRoomDescAndInstance corridorNri = new NodeRoomDescAndInstance

@@ -222,11 +222,10 @@ namespace Magic.Generator
         public RoomDescAndChances ChooseRoom(System.Random rand, Door.Orientation orientation, LevelGraph.LevelNodeData node, HashSet<string> excludeRooms)
         {
             RemoveNullDesc();
-            float totalChancesToBeChosen = 0f;
 
             // The sum and the loop below count the same rooms, those that can take the node.
             int cat = node.roomCategory;
-            totalChancesToBeChosen = GetRoomsChancesSum(orientation, node, excludeRooms, cat);
+            float totalChancesToBeChosen = GetRoomsChancesSum(orientation, node, excludeRooms, cat);
 
             if (totalChancesToBeChosen <= 0) return null;
 
@@ -262,9 +261,7 @@ namespace Magic.Generator
         public RoomDescriptor ChooseCorridor(System.Random rand, Door.Orientation entryOrientation, Door.Orientation exitOrientation, RoomDescriptor lastCorridor)
         {
             RemoveNullDesc();
-            float totalChancesToBeChosen = 0f;
-		
-            totalChancesToBeChosen = GetCorridorChancesSum(entryOrientation, exitOrientation, lastCorridor);
+            float totalChancesToBeChosen = GetCorridorChancesSum(entryOrientation, exitOrientation, lastCorridor);
 
             float targetChance = (float)rand.NextDouble() * totalChancesToBeChosen;
             float currentChance = 0;

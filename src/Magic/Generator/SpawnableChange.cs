@@ -11,7 +11,7 @@ namespace Magic.Generator
     public abstract class ToChangeGroup
     {
         /// <summary>
-        /// Not read by the shown ApplyRandom implementations.
+        /// Not read by the ApplyRandom implementations.
         /// </summary>
         public float groupCanHappen = 1f;
 

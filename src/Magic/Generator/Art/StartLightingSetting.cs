@@ -43,7 +43,7 @@ namespace Magic.Generator.Art
 
                 // Light size and position are copied into the render target manager's multiplier
                 // and bias.
-                if (RenderTargetManager.singleton != null && RenderTargetManager.singleton != null)
+                if (RenderTargetManager.singleton != null)
                 {
                     RenderTargetManager.singleton.mul = artLevelSetting.lightSize;
                     RenderTargetManager.singleton.bias = artLevelSetting.lighPos;
